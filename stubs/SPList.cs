@@ -32,7 +32,7 @@ namespace Microsoft.SharePoint
             { PAGETYPE.PAGE_DISPLAYFORM, new SPForm { Url = "Lists/" + Title + "/DispForm.aspx" } }
         };
 
-        /// <summary>Read="false" on the list takes the current user's right to read it away.</summary>
+        /// <summary>Read="false" on the list takes the current user's right to read it away: its items are then not returned.</summary>
         public bool DoesUserHavePermissions(SPBasePermissions permissions) => (bool?)element.Attribute("Read") ?? true;
 
         public SPListItemCollection GetItems(SPView view) => GetItems(new SPQuery { Query = view.Query });
@@ -42,7 +42,7 @@ namespace Microsoft.SharePoint
             XElement where = string.IsNullOrEmpty(query.Query) ? null : XElement.Parse("<Query>" + query.Query + "</Query>").Element("Where");
             SPFieldCollection fields = Fields;
             return new SPListItemCollection(element.Elements("Item").Select(i => new SPListItem(this, fields, i))
-                .Where(item => where == null || Matches(where.Elements().Single(), item)).ToList());
+                .Where(item => DoesUserHavePermissions(SPBasePermissions.ViewListItems) && (where == null || Matches(where.Elements().Single(), item))).ToList());
         }
 
         static bool Matches(XElement condition, SPListItem item)
