@@ -634,6 +634,9 @@ namespace AEListRotatorWebpart
                     String itemsHtml = "";
                     String lit2 = "";
 
+                    SPListItemCollection items = null;
+                    try
+                    {
                     if (trace) dmp = dmp + "<li>List=" + SPHttpUtility.HtmlEncode(spListName);
                     SPList spList = thisSPWeb.Lists[spListName];
                     int spListType = (int)(spList.BaseTemplate);
@@ -645,9 +648,6 @@ namespace AEListRotatorWebpart
                         return;
 
 
-                    SPListItemCollection items = null;
-                    try
-                    {
                         String spListView = _ViewName;
                         if (System.Web.HttpContext.Current.Request.QueryString["view"] != null) //override view from querystring
                             spListView = System.Web.HttpContext.Current.Request.QueryString["view"];
