@@ -25,7 +25,7 @@ namespace Microsoft.SharePoint.WebPartPages
         [PersistenceMode(PersistenceMode.InnerProperty)]
         public ITemplate ZoneTemplate { get; set; }
 
-        IEnumerable<WebPart> WebParts => parts.Controls.OfType<WebPart>();
+        public IEnumerable<WebPart> WebParts => parts.Controls.OfType<WebPart>();
 
         protected override void OnInit(EventArgs e)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Web;
 using System.Web.Hosting;
@@ -19,13 +20,15 @@ namespace AEListRotatorWebpart.Tests
     <Field Name='Link' Type='URL'/>
     <Field Name='Dept' DisplayName='Department' Type='Lookup'/>
     <Field Name='Month' Type='Number'/>
+    <Field Name='Day' Type='Number'/>
     <Field Name='Attachments' Type='Attachments'/>
-    <View Name='Sales'><Where><Eq><FieldRef Name='Dept'/><Value Type='Lookup'>3;#Sales</Value></Eq></Where></View>
-    <Item ID='1' Title='First news' Body='&lt;b&gt;Big&lt;/b&gt; day for all of us today' EventDate='2026-03-04T10:30:00' Link='http://example.test/a,Read more' Dept='3;#Sales' Month='{month}'/>
-    <Item ID='2' Title='Second news' Body='Quiet' EventDate='2026-05-06T08:00:00' Link='http://example.test/b,Other' Dept='Support|7' Month='13'/>
+    <View Name='Support'><Where><BeginsWith><FieldRef Name='Dept'/><Value Type='Lookup'>Support</Value></BeginsWith></Where></View>
+    <Item ID='1' Title='First news' Body='&lt;b&gt;Big&lt;/b&gt; day for all of us' EventDate='2026-03-04T10:30:00' Link='http://example.test/a,Read more' Dept='3;#Sales' Month='{month}' Day='{day}'/>
+    <Item ID='2' Title='Second news' Body='A &quot;quiet&quot; day, isn&apos;t it' EventDate='2026-05-06T08:00:00' Link='http://example.test/b,Other' Dept='Support|7' Month='{month}' Day='0'/>
   </List>
   <List Title='Empty'><Field Name='Title'/></List>
   <List Title='Secret' Read='false'><Field Name='Title'/><Item ID='1' Title='Hidden'/></List>
+  <List Title='Events'><Field Name='Title'/><Field Name='Start' Type='DateTime'/><Item ID='1' Title='Undated'/></List>
   <Web Url='team'>
     <List Title='Tasks'><Field Name='Title'/><Item ID='5' Title='Team task'/></List>
   </Web>
@@ -33,7 +36,7 @@ namespace AEListRotatorWebpart.Tests
 
         readonly string folder = Path.Combine(Path.GetTempPath(), "aelr-" + Guid.NewGuid().ToString("N"));
         readonly Runner runner;
-        int pages;
+        readonly Dictionary<string, string> pages = new Dictionary<string, string>();
 
         public ExampleSite()
         {
@@ -41,7 +44,7 @@ namespace AEListRotatorWebpart.Tests
             foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
                 File.Copy(dll, Path.Combine(folder, "bin", Path.GetFileName(dll)));
             Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
-            File.WriteAllText(Path.Combine(folder, "App_Data", "site.xml"), SiteXml.Replace("{month}", DateTime.Today.Month.ToString()));
+            File.WriteAllText(Path.Combine(folder, "App_Data", "site.xml"), SiteXml.Replace("{month}", DateTime.Today.Month.ToString()).Replace("{day}", DateTime.Today.Day.ToString()));
             string attachments = Path.Combine(folder, "Lists", "News", "Attachments", "1");
             Directory.CreateDirectory(attachments);
             File.WriteAllText(Path.Combine(attachments, "a.txt"), "");
@@ -49,15 +52,21 @@ namespace AEListRotatorWebpart.Tests
             runner = (Runner)ApplicationHost.CreateApplicationHost(typeof(Runner), "/", folder);
         }
 
-        /// <summary>Serves a page whose zone holds an AEListRotator with these attributes.</summary>
-        public string Get(string attributes, string query = "")
+        /// <summary>
+        /// Serves a page whose zone holds an AEListRotator with these attributes, with this query;
+        /// the page's Load runs the statements onLoad on the part.
+        /// </summary>
+        public string Get(string attributes, string query = "", string onLoad = "")
         {
-            string page = "page" + ++pages + ".aspx";
+            if (pages.TryGetValue(attributes + onLoad, out string page))
+                return runner.Get(page, query);
+            page = pages[attributes + onLoad] = "page" + pages.Count + ".aspx";
             File.WriteAllText(Path.Combine(folder, page),
-                "<%@ Page Language='C#' %>\n" +
+                "<%@ Page Language='C#' %><%@ Import Namespace='AEListRotatorWebpart' %>\n" +
                 "<%@ Register TagPrefix='WebPartPages' Namespace='Microsoft.SharePoint.WebPartPages' Assembly='Microsoft.SharePoint' %>\n" +
                 "<%@ Register TagPrefix='SharePoint' Namespace='Microsoft.SharePoint.WebControls' Assembly='Microsoft.SharePoint' %>\n" +
                 "<%@ Register TagPrefix='AE' Namespace='AEListRotatorWebpart' Assembly='AEListRotatorWebpart' %>\n" +
+                "<script runat='server'>void Page_Load(object sender, EventArgs e) { foreach (AEListRotator part in Main.WebParts) { " + onLoad + " } }</script>\n" +
                 "<html><head><SharePoint:CssLink runat='server'/></head><body><form runat='server'>\n" +
                 "<WebPartPages:WebPartZone runat='server' ID='Main'><ZoneTemplate>\n" +
                 "<AE:AEListRotator runat='server' ID='wp1' " + attributes + "/>\n" +
