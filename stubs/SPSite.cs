@@ -5,7 +5,6 @@
 // attachments are the files the site serves under <web>/Lists/<list>/Attachments/<id>/.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Web;
