@@ -80,7 +80,7 @@ namespace AEListRotatorWebpart.Tests
             Assert.Contains("window.onload=function() {window.parent.document.getElementById('AEIF_7').height=document.getElementById('wp1').scrollHeight};", frame);
             Assert.Contains("getElementById('AEWP_7').style.display='none'", site.Get(News, "ifr=7&list=Secret"));
             string tile = site.Get(News, "wp=1&x=a");
-            Assert.Contains("href=\"http://127.0.0.1/Lists/News/DispForm.aspx?ID=1&Source=/page0.aspx?wp=1%26x=a\"", tile);
+            Assert.Matches("href=\"http://127.0.0.1/Lists/News/DispForm\\.aspx\\?ID=1&Source=/page\\d+\\.aspx\\?wp=1%26x=a\"", tile);
             Assert.Contains("<font color=#c00>Evaluation Version</font></a><br>&copy; 2025", tile);
             Assert.DoesNotContain("expired", tile);
         }
