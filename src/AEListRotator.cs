@@ -313,7 +313,8 @@ namespace AEListRotatorWebpart
 
             //override methods from personalization
             String AEOptions = _Options;
-            if (isTile && (System.Web.HttpContext.Current.Request.QueryString["options"] != null))
+            bool queryOptions = isTile && (System.Web.HttpContext.Current.Request.QueryString["options"] != null);
+            if (queryOptions)
                 AEOptions = System.Web.HttpContext.Current.Request.QueryString["options"];
 
             foreach (string optionPair in AEOptions.Split('|'))
@@ -326,6 +327,9 @@ namespace AEListRotatorWebpart
                     optionvalue = optionName.Substring(p + 1);
                     optionName = optionName.Substring(0, p);
                 }
+                //options from the query string may not write script, markup or styles into the page
+                if (queryOptions && Array.IndexOf(new string[] { "jquery", "jquerytoken", "css", "popupwidth", "popupheight", "imagewidth", "imageheight", "leftarrow", "rightarrow", "top", "owloptions" }, optionName.ToLower()) >= 0)
+                    continue;
                 switch (optionName.ToLower())
                 {
 
@@ -700,7 +704,7 @@ namespace AEListRotatorWebpart
 
                         String Template = _Template;
                         if (System.Web.HttpContext.Current.Request.QueryString["template"] != null) //override template from querystring
-                            Template = System.Web.HttpContext.Current.Request.QueryString["template"];
+                            Template = SPHttpUtility.HtmlEncode(System.Web.HttpContext.Current.Request.QueryString["template"]);
                         if (trace && (!String.IsNullOrEmpty(Template)))
                             dmp = dmp + "<li>Template=" + Template.Replace("<", "[").Replace(">", "]");
 
@@ -1083,8 +1087,8 @@ namespace AEListRotatorWebpart
 
                     String itemStyle = _ItemStyle;
                     if (System.Web.HttpContext.Current.Request.QueryString["itemstyle"] != null) //override method from querystring
-                        itemStyle = System.Web.HttpContext.Current.Request.QueryString["itemstyle"];
-                    if (!string.IsNullOrEmpty(_ItemStyle))
+                        itemStyle = System.Web.HttpContext.Current.Request.QueryString["itemstyle"].Replace("<", "\\3c ");
+                    if (!string.IsNullOrEmpty(itemStyle))
                         cssStyle = cssStyle + " .AELRitem" + this.ID + " {" + itemStyle + "}";
                     //add custom css instructions from options
                     if (!string.IsNullOrEmpty(cssStyle))

@@ -43,6 +43,7 @@ namespace AEListRotatorWebpart.Tests
             Directory.CreateDirectory(Path.Combine(folder, "bin"));
             foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
                 File.Copy(dll, Path.Combine(folder, "bin", Path.GetFileName(dll)));
+            File.WriteAllText(Path.Combine(folder, "web.config"), "<configuration><system.web><httpRuntime requestValidationMode='2.0'/><pages validateRequest='false'/></system.web></configuration>");
             Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
             File.WriteAllText(Path.Combine(folder, "App_Data", "site.xml"), SiteXml.Replace("{month}", DateTime.Today.Month.ToString()).Replace("{day}", DateTime.Today.Day.ToString()));
             string attachments = Path.Combine(folder, "Lists", "News", "Attachments", "1");

@@ -47,11 +47,13 @@ namespace AEListRotatorWebpart.Tests
         [Fact]
         public void FillsTheTemplate()
         {
-            string html = site.Get(News + " DetailLink='' Template=\"{Title}|{Event Date}|{Dept}|{Link}[tip]|{Body/more:3;~}|{Attachments}\"");
+            string page = News + " DetailLink='' Template=\"{Title}|{Event Date}|{Dept}|{Link}[tip]|{Body/more:3;~}|{Attachments}\"";
+            string html = site.Get(page);
             DateTime first = new DateTime(2026, 3, 4, 10, 30, 0);
             Assert.Contains("<div class=AELRitemwp1>First news|" + first.ToShortDateString() + " " + first.ToShortTimeString() +
                 "|Sales|http://example.test/aRead more|Big day for~|<img class=AELRimage src=\"http://127.0.0.1/Lists/News/Attachments/1/photo.png\" style='max-width:100%'></div>", html);
             Assert.Contains("|Support|http://example.test/bOther|A \"quiet\" day,~|</div>", html);
+            Assert.Contains("<div class=AELRitemwp1>&lt;i&gt;First news&lt;/i&gt;</div>", site.Get(page, "template=" + Uri.EscapeDataString("<i>{Title}</i>")));
         }
 
         [Fact]
@@ -69,6 +71,7 @@ namespace AEListRotatorWebpart.Tests
         {
             Assert.Contains("   nav: true,\n   dots: false,\n   loop: true,\n   autoplay: true,\n   autoplayTimeout:5000,\n   navText: [' < ',' > ']\n", site.Get(News));
             Assert.Contains("   nav: false,\n   dots: true,\n   loop: true,\n   autoplay: false,\n   navText:", site.Get(News, "buttons=0&bullets=1&speed=0"));
+            Assert.Contains("<style> .AELRitemwp1 {color:red\\3c /style>\\3c b>x}</style>", site.Get(News, "itemstyle=" + Uri.EscapeDataString("color:red</style><b>x")));
         }
 
         [Fact]
@@ -83,6 +86,10 @@ namespace AEListRotatorWebpart.Tests
             Assert.Matches("href=\"http://127.0.0.1/Lists/News/DispForm\\.aspx\\?ID=1&Source=/page\\d+\\.aspx\\?wp=1%26x=a\"", tile);
             Assert.Contains("<font color=#c00>Evaluation Version</font></a><br>&copy; 2025", tile);
             Assert.DoesNotContain("expired", tile);
+            string options = site.Get(News, "wp=1&options=" + Uri.EscapeDataString("jquery=/x.js|css=</style><b>x|owloptions=y:1"));
+            Assert.Contains("jquery-1.10.2.js", options);
+            Assert.DoesNotContain("<b>x", options);
+            Assert.DoesNotContain("y:1", options);
         }
 
         [Fact]

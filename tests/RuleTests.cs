@@ -26,8 +26,8 @@ namespace AEListRotatorWebpart.Tests
             Assert.Contains("<style>.x{color:red} .AELRitemwp1 {color:red}</style>", html);
             Assert.Contains("<div class=AELRcontainer style='width:100px;background:navy'>", html);
             Assert.Contains("<li>Option css=.x{color:red}<li>Option trace=1<li>Version=2.0.23", html);
-            Assert.DoesNotContain("jquery-1.10.2.js", site.Get(News, "wp=1&options=jquery%3Dnone"));
-            Assert.Contains("jquery-1.10.2.js", site.Get(News, "options=jquery%3Dnone"));
+            Assert.DoesNotContain("&raquo;", site.Get(News, "wp=1&options=linkprefix%3D0"));
+            Assert.Contains("&raquo;", site.Get(News, "options=linkprefix%3D0"));
         }
 
         [Fact]
