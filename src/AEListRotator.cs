@@ -767,7 +767,7 @@ namespace AEListRotatorWebpart
                                         bool dotdate = (thisTemplate.Contains("{" + f.Title + "/date}"));
                                         bool moreless = (thisTemplate.Contains("{" + f.Title + "/more"));
                                         bool original = (thisTemplate.Contains("{" + f.Title + "}"));
-                                        if ((!String.IsNullOrEmpty(DetailLinkField)) && (f.Title == DetailLinkField)) original = true;
+                                        if (((!String.IsNullOrEmpty(DetailLinkField)) && (f.Title == DetailLinkField)) || (f.Title == PopupField)) original = true;
                                         bool internalName = false;
                                         if (!original)
                                         {
@@ -780,7 +780,7 @@ namespace AEListRotatorWebpart
                                             String val = "";//default blank if empty
                                             if (item[f.InternalName] != null)
                                                 val = item[f.InternalName].ToString();
-                                            if (item.Fields.GetField(f.Title).Type == SPFieldType.DateTime)
+                                            if ((item.Fields.GetField(f.Title).Type == SPFieldType.DateTime) && (val != ""))
                                             {
                                                 DateTime dt = DateTime.Parse(val);
                                                 if (verbose)

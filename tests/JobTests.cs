@@ -54,6 +54,7 @@ namespace AEListRotatorWebpart.Tests
                 "|Sales|http://example.test/aRead more|Big day for~|<img class=AELRimage src=\"http://127.0.0.1/Lists/News/Attachments/1/photo.png\" style='max-width:100%'></div>", html);
             Assert.Contains("|Support|http://example.test/bOther|A \"quiet\" day,~|</div>", html);
             Assert.Contains("<div class=AELRitemwp1>&lt;i&gt;First news&lt;/i&gt;</div>", site.Get(page, "template=" + Uri.EscapeDataString("<i>{Title}</i>")));
+            Assert.Contains("<div class=AELRitemwp1>Undated|</div>", site.Get(page, "list=Events&template=" + Uri.EscapeDataString("{Title}|{Start}")));
         }
 
         [Fact]
@@ -64,6 +65,8 @@ namespace AEListRotatorWebpart.Tests
             Assert.Contains(">First news<p class=AELRdetaillink align=right style='margin-top:0px'>&raquo;&nbsp;<a style='color:inherit' class=AELRdetails " +
                 "onclick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'http://127.0.0.1/Lists/News/DispForm.aspx?ID=1', title:'Details'})}tdql1();\" href='#'>view Details..</a>",
                 site.Get(News, "target=newtab"));
+            Assert.Contains(">First news<p class=AELRdetaillink align=right style='margin-top:0px'>&raquo;&nbsp;<a style='color:inherit' class=AELRdetails " +
+                "onclick=\"javascript:openAELRDetailsDialog('<b>Big</b> day for all of us');\" href='#'>More</a>", site.Get(News + " DetailLink='More=Body'"));
         }
 
         [Fact]
@@ -132,7 +135,7 @@ namespace AEListRotatorWebpart.Tests
             Assert.Contains(">The specified Sharepoint List is empty!", site.Get(News, "list=Empty"));
             Assert.Contains(">Error:'Nothing' does not exist.</div>", site.Get(News, "list=Nothing"));
             Assert.Contains("><br>Site not found:nowhere<br>", site.Get(News, "site=nowhere"));
-            Assert.Contains(">Field error 'Start': ", site.Get(News, "list=Events&template={Start}"));
+            Assert.Contains(">Field error 'Title': ", site.Get(News, "list=Events&template={Title/more"));
             Assert.Contains("<div id=\"wp1\" class=\"AELR AEWebpart\"></div>", site.Get(News, "list=Secret"));
         }
     }
