@@ -1045,7 +1045,8 @@ namespace AEListRotatorWebpart
                     int speed = _Speed;
                     if (System.Web.HttpContext.Current.Request.QueryString["speed"] != null) //override method from querystring
                     {
-                        speed = Int32.Parse(System.Web.HttpContext.Current.Request.QueryString["speed"]);
+                        if (!Int32.TryParse(System.Web.HttpContext.Current.Request.QueryString["speed"], out speed))
+                            speed = _Speed;
                     }
                     if (speed > 0)
                     {
