@@ -1008,11 +1008,6 @@ namespace AEListRotatorWebpart
 
                 if (!listFailed)
                 {
-                    if (!String.IsNullOrEmpty(spName))
-                    {
-                        thisSPWeb.Dispose();
-                    }
-
                     if (jQueryDeferredLoad)
                         writer.Write("<script language='javascript' src='" + imagePath + "owl.carousel.min.js'></script>");
 
@@ -1105,6 +1100,11 @@ namespace AEListRotatorWebpart
             {
                 lit = "<br>Site not found:" + SPHttpUtility.HtmlEncode(spName) + "<br>" + SPHttpUtility.HtmlEncode(err.Message);
                 dmp = dmp + "<li>" + err.StackTrace;
+            }
+            finally
+            {
+                if (!String.IsNullOrEmpty(spName) && (thisSPWeb != null))
+                    thisSPWeb.Dispose();
             }
 
             {
