@@ -284,7 +284,7 @@ namespace AEListRotatorWebpart
 
             editorArray.Add(edPart);
 
-            return new System.Web.UI.WebControls.WebParts.EditorPartCollection((ICollection)editorArray);
+            return new System.Web.UI.WebControls.WebParts.EditorPartCollection(editorArray);
         }
 
 

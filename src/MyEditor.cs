@@ -18,7 +18,7 @@ namespace AEListRotatorWebpart
         // reach the browser unencoded; any change to these strings must stay valid HTML.
         writer.Write("NW List Rotator Web Part" + "<br>" + "&copy; 2025 <a href='http://www.northwind.example/sharepoint' title='Northwind Software Sharepoint Homepage'>NORTHWIND SOFTWARE</a>");
 
-        writer.Write("<br><span style='color:gray'>Version " + "2.0.23" + "</span>");
+        writer.Write("<br><span style='color:gray'>Version " + AEListRotator.version + "</span>");
          
         writer.Write("&nbsp;<a href='http://www.northwind.example/apps/page.asp?Q=5898' target=_blank>(Details..)</a>");
 
