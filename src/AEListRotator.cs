@@ -50,7 +50,7 @@ namespace AEListRotatorWebpart
         private string popupWidth = "";
         private string popupHeight = "";
         private string arrowLeft = " < ";
-        private string arrowRite = " > ";
+        private string arrowRight = " > ";
         private bool noDialogPopup = false;
         private string customCaml = "";
         private string attachmentColumn = "Attachments";
@@ -308,8 +308,8 @@ namespace AEListRotatorWebpart
                 jQueryDeferredLoad = true;
             string jQuerySource = "https://ajax.aspnetcdn.com/ajax/jQuery/jquery-1.10.2.js";
             bool useSSL = true;
-            String popupTop = "";
-            String popupLeft = "";
+            String arrowsTop = "";
+            String arrows = "";
 
             //override methods from personalization
             String AEOptions = _Options;
@@ -320,11 +320,11 @@ namespace AEListRotatorWebpart
             foreach (string optionPair in AEOptions.Split('|'))
             {
                 string optionName = optionPair;
-                string optionvalue = "";
+                string optionValue = "";
                 int p = optionName.IndexOf("=");
                 if (p > 0)
                 {
-                    optionvalue = optionName.Substring(p + 1);
+                    optionValue = optionName.Substring(p + 1);
                     optionName = optionName.Substring(0, p);
                 }
                 //options from the query string may not write script, markup or styles into the page
@@ -334,64 +334,64 @@ namespace AEListRotatorWebpart
                 {
 
                     case "jquery":
-                        jQuerySource = optionvalue;
+                        jQuerySource = optionValue;
                         break;
                     case "jquerytoken":
-                        jQueryToken = optionvalue;
+                        jQueryToken = optionValue;
                         break;
                     case "jqueryload":
-                        jQueryDeferredLoad = (optionvalue == "1");
+                        jQueryDeferredLoad = (optionValue == "1");
                         break;
                     case "https":
-                        useSSL = (optionvalue == "1");
+                        useSSL = (optionValue == "1");
                         break;
                     case "css":
-                        cssStyle = optionvalue;
+                        cssStyle = optionValue;
                         break;
                     case "dialogpopup":
-                        noDialogPopup = (optionvalue == "0");
+                        noDialogPopup = (optionValue == "0");
                         break;
                     case "imagewidth":
-                        imageWidth = optionvalue;
+                        imageWidth = optionValue;
                         break;
                     case "imageheight":
-                        imageHeight = optionvalue;
+                        imageHeight = optionValue;
                         break;
                     case "linkprefix":
-                        linkPrefix = (optionvalue == "1");
+                        linkPrefix = (optionValue == "1");
                         break;
                     case "popupwidth":
-                        popupWidth = optionvalue;
+                        popupWidth = optionValue;
                         break;
                     case "popupheight":
-                        popupHeight = optionvalue;
+                        popupHeight = optionValue;
                         break;
                     case "leftarrow":
-                        arrowLeft = optionvalue;
+                        arrowLeft = optionValue;
                         break;
                     case "rightarrow":
-                        arrowRite = optionvalue;
+                        arrowRight = optionValue;
                         break;
                     case "arrows":
-                        popupLeft = optionvalue;
+                        arrows = optionValue;
                         break;
                     case "top":
-                        popupTop = optionvalue;
+                        arrowsTop = optionValue;
                         break;
                     case "caml":
-                        customCaml = optionvalue;
+                        customCaml = optionValue;
                         break;
                     case "attachments":
-                        attachmentColumn = optionvalue;
+                        attachmentColumn = optionValue;
                         break;
                     case "owloptions":
-                        owlOptions = optionvalue;
+                        owlOptions = optionValue;
                         break;
                     case "trace":
-                        trace = (optionvalue == "1");
+                        trace = (optionValue == "1");
                         break;
                 }
-                dmp = dmp + "<li>Option " + SPHttpUtility.HtmlEncode(optionName) + "=" + SPHttpUtility.HtmlEncode(optionvalue);
+                dmp = dmp + "<li>Option " + SPHttpUtility.HtmlEncode(optionName) + "=" + SPHttpUtility.HtmlEncode(optionValue);
             }
 
             //For SP2010 platform check use SPFarm.Local.BuildVersion.Major = 14 and for SP2013 use SPFarm.Local.BuildVersion.Major = 15
@@ -415,20 +415,20 @@ namespace AEListRotatorWebpart
             if (System.Web.HttpContext.Current.Request.QueryString["html"] == "1")
                 suppressHtml = false;
 
-            if (!string.IsNullOrEmpty(popupLeft))
+            if (!string.IsNullOrEmpty(arrows))
             {
                 arrowLeft = "<img src=\"" + imagePath + "leftarrow.png\">";
-                arrowRite = "<img src=\"" + imagePath + "ritearrow.png\">";
-                if (popupLeft == "inside")
+                arrowRight = "<img src=\"" + imagePath + "ritearrow.png\">";
+                if (arrows == "inside")
                 {
-                    if (string.IsNullOrEmpty(popupTop))
+                    if (string.IsNullOrEmpty(arrowsTop))
                     {
                         if (showBulletMenu)
-                            popupTop = "35";
+                            arrowsTop = "35";
                         else
-                            popupTop = "40";
+                            arrowsTop = "40";
                     }
-                    cssStyle = cssStyle + " .owl-prev {position:absolute;top:" + popupTop + "%;left:4px;background-color:transparent !important} .owl-next {position:absolute;top:" + popupTop + "%;right:9px;background-color:transparent !important}";
+                    cssStyle = cssStyle + " .owl-prev {position:absolute;top:" + arrowsTop + "%;left:4px;background-color:transparent !important} .owl-next {position:absolute;top:" + arrowsTop + "%;right:9px;background-color:transparent !important}";
                 }
             }
 
@@ -804,25 +804,25 @@ namespace AEListRotatorWebpart
                                                 val = "";
                                                 if ((bool)item[attachmentColumn])
                                                 {
-                                                    foreach (String atname in item.Attachments)
+                                                    foreach (String attachmentName in item.Attachments)
                                                     {
-                                                        if (trace) dmp = dmp + "<br>Attachment=" + item.Attachments.UrlPrefix + atname;
-                                                        string atLC = atname.ToLower();
-                                                        if ((atLC.EndsWith(".gif")) || (atLC.EndsWith(".jpg")) || (atLC.EndsWith(".png")) || (atLC.EndsWith(".jpeg")))
+                                                        if (trace) dmp = dmp + "<br>Attachment=" + item.Attachments.UrlPrefix + attachmentName;
+                                                        string lowerCaseName = attachmentName.ToLower();
+                                                        if ((lowerCaseName.EndsWith(".gif")) || (lowerCaseName.EndsWith(".jpg")) || (lowerCaseName.EndsWith(".png")) || (lowerCaseName.EndsWith(".jpeg")))
                                                         {
                                                             if (!String.IsNullOrEmpty(imageHeight))
                                                             {
-                                                                val = "<img class=AELRimage src=\"" + item.Attachments.UrlPrefix + atname + "\" height=" + imageHeight + " style='width:initial'>";
+                                                                val = "<img class=AELRimage src=\"" + item.Attachments.UrlPrefix + attachmentName + "\" height=" + imageHeight + " style='width:initial'>";
                                                                 break;
                                                             }
                                                             else if (!String.IsNullOrEmpty(imageWidth))
                                                             {
-                                                                val = "<img class=AELRimage src=\"" + item.Attachments.UrlPrefix + atname + "\" width=" + imageWidth + ">";
+                                                                val = "<img class=AELRimage src=\"" + item.Attachments.UrlPrefix + attachmentName + "\" width=" + imageWidth + ">";
                                                                 break;
                                                             }
                                                             else
                                                             {
-                                                                val = "<img class=AELRimage src=\"" + item.Attachments.UrlPrefix + atname + "\" style='max-width:100%'>";
+                                                                val = "<img class=AELRimage src=\"" + item.Attachments.UrlPrefix + attachmentName + "\" style='max-width:100%'>";
                                                                 break;
                                                             }
                                                         }
@@ -889,34 +889,34 @@ namespace AEListRotatorWebpart
                                                 string spec = thisTemplate.Substring(i + 6 + f.Title.Length, j - i - f.Title.Length - 6); //Example spec could be=":10;...Click for more" for short result
                                                 if (trace) dmp = dmp + spec;
                                                 String moreText = spec;
-                                                String ellipse = "...";
+                                                String ellipsis = "...";
                                                 i = spec.IndexOf(";");
                                                 if (i > 0)
                                                 {
-                                                    ellipse = spec.Substring(i + 1);
+                                                    ellipsis = spec.Substring(i + 1);
                                                     moreText = spec.Substring(0, i);
                                                 }
-                                                int charIndex = 10; //default is 10 words + can be set in parameter if word count follows a ":"
+                                                int wordCount = 10; //default is 10 words + can be set in parameter if word count follows a ":"
                                                 if (moreText.StartsWith(":"))
                                                 {
-                                                    Int32.TryParse(moreText.Substring(1), out charIndex);
-                                                    if (trace) dmp = dmp + "=" + charIndex;
+                                                    Int32.TryParse(moreText.Substring(1), out wordCount);
+                                                    if (trace) dmp = dmp + "=" + wordCount;
                                                 }
-                                                if (charIndex > 0)
+                                                if (wordCount > 0)
                                                 {
-                                                    string valsp = val.Replace("<br>", "¦");
-                                                    valsp = System.Text.RegularExpressions.Regex.Replace(valsp, "<[^>]*>", string.Empty);
-                                                    string[] valspar = valsp.Split(' ');
-                                                    if (valspar.Length > charIndex)
+                                                    string plainText = val.Replace("<br>", "¦");
+                                                    plainText = System.Text.RegularExpressions.Regex.Replace(plainText, "<[^>]*>", string.Empty);
+                                                    string[] words = plainText.Split(' ');
+                                                    if (words.Length > wordCount)
                                                     {
                                                         val = "";
-                                                        for (int k = 0; k < charIndex; k++)
+                                                        for (int k = 0; k < wordCount; k++)
                                                         {
-                                                            val = val + valspar[k];
-                                                            if (k < charIndex - 1) val = val + " ";
+                                                            val = val + words[k];
+                                                            if (k < wordCount - 1) val = val + " ";
                                                         }
                                                         val = val.Replace("¦", "<br>");
-                                                        val += ellipse;
+                                                        val += ellipsis;
                                                     }
                                                 }
                                                 thisTemplate = thisTemplate.Replace("{" + f.Title + "/more" + spec + "}", val);
@@ -970,9 +970,9 @@ namespace AEListRotatorWebpart
                             if (isSPFx && !permits && !trace)
                             {
                                 //if user doesnt have access and clientside code didn’t detect inaccessible gallery then just hide
-                                String IDSPFX = System.Web.HttpContext.Current.Request.QueryString["ifr"];
+                                String spfxFrameId = System.Web.HttpContext.Current.Request.QueryString["ifr"];
                                 String inject = "<script type=\"text/javascript\">\n";
-                                inject = inject + "window.onload=function() {window.parent.document.getElementById('AEWP_" + SPHttpUtility.EcmaScriptStringLiteralEncode(IDSPFX) + "').style.display='none'};";
+                                inject = inject + "window.onload=function() {window.parent.document.getElementById('AEWP_" + SPHttpUtility.EcmaScriptStringLiteralEncode(spfxFrameId) + "').style.display='none'};";
                                 inject = inject + "</script>\n";
                                 writer.Write(inject);
                                 return;
@@ -1052,7 +1052,7 @@ namespace AEListRotatorWebpart
                     {
                         retScript += "   autoplay: false,\n";
                     }
-                    retScript += "   navText: ['" + arrowLeft + "','" + arrowRite + "']\n";
+                    retScript += "   navText: ['" + arrowLeft + "','" + arrowRight + "']\n";
                     retScript += " })\n";
                     retScript += "})\n";
                     retScript += "</script>\n";
@@ -1110,9 +1110,9 @@ namespace AEListRotatorWebpart
             {
                 if (System.Web.HttpContext.Current.Request.QueryString["ifr"] != null)
                 {
-                    String IDSPFX = System.Web.HttpContext.Current.Request.QueryString["ifr"];
+                    String spfxFrameId = System.Web.HttpContext.Current.Request.QueryString["ifr"];
                     lit += "<script type=\"text/javascript\">\n";
-                    lit = lit + "window.onload=function() {window.parent.document.getElementById('AEIF_" + SPHttpUtility.EcmaScriptStringLiteralEncode(IDSPFX) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
+                    lit = lit + "window.onload=function() {window.parent.document.getElementById('AEIF_" + SPHttpUtility.EcmaScriptStringLiteralEncode(spfxFrameId) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
                     lit += "</script>\n";
                 }
 
