@@ -35,7 +35,7 @@ namespace AEListRotatorWebpart
 
         static int ListRotatorInstanceCounter = 0;
 
-        private string lit = "";
+        private string outputHtml = "";
         private string dmp = "";
         private string cssStyle = "";
         private string imageWidth = "";
@@ -443,12 +443,8 @@ namespace AEListRotatorWebpart
                     {
                         if (!useSSL)
                             jQuerySource = jQuerySource.Replace("https", "http");
-                        String csname1 = jQuerySource;
-                        Type cstype = this.GetType();
-                        System.Web.UI.ClientScriptManager cs = Page.ClientScript;
-
-                        String csname2 = string.Format("<script language='javascript' src='{0}'></script>", jQuerySource);
-                        cs.RegisterClientScriptBlock(cstype, csname1, csname2);
+                        String jQueryScript = string.Format("<script language='javascript' src='{0}'></script>", jQuerySource);
+                        Page.ClientScript.RegisterClientScriptBlock(this.GetType(), jQuerySource, jQueryScript);
                     }
                 }
                 {
@@ -488,7 +484,7 @@ namespace AEListRotatorWebpart
                 }
                 catch (Exception err)
                 {
-                    lit = lit + "Web Part Manager:" + err.Message;
+                    outputHtml = outputHtml + "Web Part Manager:" + err.Message;
                 }
             }
         }
@@ -636,7 +632,7 @@ namespace AEListRotatorWebpart
                 if (!String.IsNullOrEmpty(spListName))
                 {
                     String itemsHtml = "";
-                    String lit2 = "";
+                    String detailLinkHtml = "";
 
                     SPListItemCollection items = null;
                     try
@@ -723,14 +719,14 @@ namespace AEListRotatorWebpart
                                     PopupField = "";
                                 } //if of form {Title} then field is added later in detail section
                             }
-                            lit2 = "<p class=AELRdetaillink align=right style='margin-top:0px'>";
-                            if (linkPrefix) lit2 = lit2 + "&raquo;&nbsp;";
+                            detailLinkHtml = "<p class=AELRdetaillink align=right style='margin-top:0px'>";
+                            if (linkPrefix) detailLinkHtml = detailLinkHtml + "&raquo;&nbsp;";
                             bool LinkTarget = _LinkTarget; //commandLine option overrides personalization
                             if (System.Web.HttpContext.Current.Request.QueryString["target"] == "newtab") //override method from querystring
                                 LinkTarget = true;
                             if (!String.IsNullOrEmpty(PopupField))
                             { //open popup dialog for the data in the target field
-                                lit2 = lit2 + "<a style='color:inherit' class=AELRdetails onclick=\"javascript:openAELRDetailsDialog('[popup]');\" href='#'";
+                                detailLinkHtml = detailLinkHtml + "<a style='color:inherit' class=AELRdetails onclick=\"javascript:openAELRDetailsDialog('[popup]');\" href='#'";
                             }
                             else if (LinkTarget)
                             {
@@ -738,14 +734,14 @@ namespace AEListRotatorWebpart
                                 {
                                     //sp2010+ and not tile then open new modal dialog
                                     linkOnClick = "onclick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'[detailURL]', title:'Details'})}tdql1();\"";
-                                    lit2 = lit2 + "<a style='color:inherit' class=AELRdetails " + linkOnClick + " href='#'";
+                                    detailLinkHtml = detailLinkHtml + "<a style='color:inherit' class=AELRdetails " + linkOnClick + " href='#'";
                                 }
                                 else //open new browser window
-                                    lit2 = lit2 + "<a style='color:inherit' class=AELRdetails href=\"[detailURL]\" target=_blank";
+                                    detailLinkHtml = detailLinkHtml + "<a style='color:inherit' class=AELRdetails href=\"[detailURL]\" target=_blank";
                             }
                             else//open in same window
-                                lit2 = lit2 + "<a style='color:inherit' class=AELRdetails href=\"[detailURL]\"";
-                            lit2 = lit2 + ">" + DetailLink + "</a></p>";
+                                detailLinkHtml = detailLinkHtml + "<a style='color:inherit' class=AELRdetails href=\"[detailURL]\"";
+                            detailLinkHtml = detailLinkHtml + ">" + DetailLink + "</a></p>";
                         }
 
                         //Loop thru the result set
@@ -949,12 +945,11 @@ namespace AEListRotatorWebpart
                                         popupContent = popupContent.Replace("</p><br/>", "</p>"); //textarea emits these at the end of a line
                                         popupContent = popupContent.Replace("'", "&acute;"); //this is move secure than "\\x27"
                                         popupContent = popupContent.Replace("\"", "&quot;"); // escape character double quote 
-                                        thisTemplate = thisTemplate + lit2.Replace("[popup]", popupContent).Replace("[id]", item.ID.ToString());
+                                        thisTemplate = thisTemplate + detailLinkHtml.Replace("[popup]", popupContent).Replace("[id]", item.ID.ToString());
                                     }
                                     else
                                     {
-                                        string lit3 = lit2.Replace("[id]", item.ID.ToString());
-                                        thisTemplate = thisTemplate + lit3.Replace("[detailURL]", DetailLinkURL.Replace("[id]", item.ID.ToString()));
+                                        thisTemplate = thisTemplate + detailLinkHtml.Replace("[id]", item.ID.ToString()).Replace("[detailURL]", DetailLinkURL.Replace("[id]", item.ID.ToString()));
                                     }
                                 }
                                 thisTemplate = thisTemplate.Replace("[onclick]", linkOnClick);
@@ -987,7 +982,7 @@ namespace AEListRotatorWebpart
                             if (System.Web.HttpContext.Current.Request.QueryString["bgc"] != null) //override method from querystring
                                 webpartStyle = webpartStyle + ";background:" + System.Web.HttpContext.Current.Request.QueryString["bgc"];
 
-                            lit = lit + "<div class=AELRcontainer style='" + SPHttpUtility.HtmlEncode(webpartStyle) + "'>" +
+                            outputHtml = outputHtml + "<div class=AELRcontainer style='" + SPHttpUtility.HtmlEncode(webpartStyle) + "'>" +
                                 "<div class='" + classId + " owl-carousel owl-theme'>" +
                                 itemsHtml + "</div></div>";
 
@@ -995,7 +990,7 @@ namespace AEListRotatorWebpart
                     }
                     catch (Exception err)
                     {
-                        lit = "Error:" + err.Message;
+                        outputHtml = "Error:" + err.Message;
                         dmp = dmp + "<li>" + err.Message + "<br>" + err.StackTrace;
                         listFailed = true;
                     }
@@ -1003,7 +998,7 @@ namespace AEListRotatorWebpart
                 }
                 else
                 {
-                    lit = "Please define a Sharepoint List!";
+                    outputHtml = "Please define a Sharepoint List!";
                 }
 
                 if (!listFailed)
@@ -1098,7 +1093,7 @@ namespace AEListRotatorWebpart
             }
             catch (Exception err)
             {
-                lit = "<br>Site not found:" + SPHttpUtility.HtmlEncode(spName) + "<br>" + SPHttpUtility.HtmlEncode(err.Message);
+                outputHtml = "<br>Site not found:" + SPHttpUtility.HtmlEncode(spName) + "<br>" + SPHttpUtility.HtmlEncode(err.Message);
                 dmp = dmp + "<li>" + err.StackTrace;
             }
             finally
@@ -1111,13 +1106,13 @@ namespace AEListRotatorWebpart
                 if (System.Web.HttpContext.Current.Request.QueryString["ifr"] != null)
                 {
                     String spfxFrameId = System.Web.HttpContext.Current.Request.QueryString["ifr"];
-                    lit += "<script type=\"text/javascript\">\n";
-                    lit = lit + "window.onload=function() {window.parent.document.getElementById('AEIF_" + SPHttpUtility.EcmaScriptStringLiteralEncode(spfxFrameId) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
-                    lit += "</script>\n";
+                    outputHtml += "<script type=\"text/javascript\">\n";
+                    outputHtml = outputHtml + "window.onload=function() {window.parent.document.getElementById('AEIF_" + SPHttpUtility.EcmaScriptStringLiteralEncode(spfxFrameId) + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
+                    outputHtml += "</script>\n";
                 }
 
                 //+ Replaced UI element for Evaluation Version in Tile use
-                writer.Write(lit);
+                writer.Write(outputHtml);
                 if (isTile && (evaluation == 0))
                     writer.Write("<div style='clear:both;font-size:12px;line-height:17px;box-sizing:border-box;width:100%;margin-top:6px;background:#eee;padding:8px'><a href='http://www.vendor.example/apps/page.asp?Q=5898' target=_blank><font color=#c00>Evaluation Version</font></a><br>&copy; 2025 <a href='http://www.vendor.example' target=_blank>EXAMPLE VENDOR</a></div>");
 
